@@ -218,9 +218,7 @@ public sealed class AppController
     public void RecenterToMouse()
     {
         var desktopBounds = _desktopService.GetVirtualDesktopBounds();
-        // Uses the centre of the virtual desktop, not the cursor: bounds at X -1920, Y 0, 3840 by
-        // 1080 give the point (0, 540).
-        var mouse = new Point(desktopBounds.X + desktopBounds.Width / 2, desktopBounds.Y + desktopBounds.Height / 2);
+        var mouse = _desktopService.GetMousePosition();
         _frameController.RecenterToPoint(mouse, desktopBounds);
         PublishState();
     }
@@ -253,7 +251,7 @@ public sealed class AppController
             // through UpdateCaptureRect on each tick.
             var currentRect = _frameController.State.CurrentRect;
             _recorder.Start(outputPath, currentRect, _recordingFps, _desktopService.GetVirtualDesktopBounds());
-            RuntimeState.IsRecording = true;
+            RuntimeState.IsRecording = _recorder.IsRecording;
             RuntimeState.CurrentOutputPath = outputPath;
         }
 
