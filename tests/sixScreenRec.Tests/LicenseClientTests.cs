@@ -15,11 +15,8 @@ public sealed class LicenseClientTests
     [Fact]
     public async Task StandInServerRefusesTheKey()
     {
-        var root = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(root.FullName, "sixScreenRec.slnx")))
-            root = root.Parent!;
         var port = PointUrlAtFreePort();
-        var start = new ProcessStartInfo("python3") { ArgumentList = { Path.Combine(root.FullName, "stubs", "license_server.py"), port.ToString() } };
+        var start = new ProcessStartInfo("python3") { ArgumentList = { Path.Combine(RepoPaths.Stubs, "license_server.py"), port.ToString() } };
         using var server = Process.Start(start)!;
         try
         {
