@@ -13,6 +13,7 @@ namespace sixScreenRec.Tests;
 public sealed class FfmpegRecorderTests : IDisposable
 {
     private readonly string? _path = Environment.GetEnvironmentVariable("PATH");
+
     public void Dispose() => Environment.SetEnvironmentVariable("PATH", _path);
 
     [Fact]
