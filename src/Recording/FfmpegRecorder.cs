@@ -25,14 +25,7 @@ public class FfmpegRecorder : IRecorderBackend
 
     public void Start(string outputPath, Rect rect, int fps, Rect desktopBounds)
     {
-        // yuv420p needs even sizes; the region is then moved inside the desktop.
-        var width = (int)Math.Min(rect.Width, desktopBounds.Width) / 2 * 2;
-        var height = (int)Math.Min(rect.Height, desktopBounds.Height) / 2 * 2;
-        var region = new Rect(
-            (int)Math.Clamp(rect.X, desktopBounds.X, desktopBounds.Right - width),
-            (int)Math.Clamp(rect.Y, desktopBounds.Y, desktopBounds.Bottom - height),
-            width,
-            height);
+        var region = FitInside(rect, desktopBounds);
 
         LastError = string.Empty;
         CurrentOutputPath = outputPath;
@@ -123,6 +116,18 @@ public class FfmpegRecorder : IRecorderBackend
         // Invariant, so a culture's minus sign can't reach a negative offset.
         return FormattableString.Invariant(
             $"-f gdigrab -framerate {fps} -offset_x {region.X} -offset_y {region.Y} -video_size {region.Width}x{region.Height} -i desktop");
+    }
+
+    /// <summary>The rect in whole pixels with even sizes (yuv420p needs them), moved inside bounds.</summary>
+    protected static Rect FitInside(Rect rect, Rect bounds)
+    {
+        var width = (int)Math.Min(rect.Width, bounds.Width) / 2 * 2;
+        var height = (int)Math.Min(rect.Height, bounds.Height) / 2 * 2;
+        return new Rect(
+            (int)Math.Clamp(rect.X, bounds.X, bounds.Right - width),
+            (int)Math.Clamp(rect.Y, bounds.Y, bounds.Bottom - height),
+            width,
+            height);
     }
 
     /// <summary>Writes text to ffmpeg's stdin, where it reads its interactive keys.</summary>

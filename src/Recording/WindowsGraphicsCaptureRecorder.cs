@@ -53,15 +53,8 @@ public sealed class WindowsGraphicsCaptureRecorder : FfmpegRecorder
     /// <summary>The rect as even width, height and x, y relative to the monitor, kept inside it.</summary>
     private int[] CropIn(Rect rect)
     {
-        var width = (int)Math.Min(rect.Width, _monitor.Width) / 2 * 2;
-        var height = (int)Math.Min(rect.Height, _monitor.Height) / 2 * 2;
-        return
-        [
-            width,
-            height,
-            (int)Math.Clamp(rect.X - _monitor.X, 0, _monitor.Width - width),
-            (int)Math.Clamp(rect.Y - _monitor.Y, 0, _monitor.Height - height)
-        ];
+        var crop = FitInside(rect, _monitor);
+        return [(int)crop.Width, (int)crop.Height, (int)(crop.X - _monitor.X), (int)(crop.Y - _monitor.Y)];
     }
 
     private static bool FfmpegHasGfxCapture()
