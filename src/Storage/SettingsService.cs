@@ -44,9 +44,9 @@ namespace sixScreenRec.App.Storage
 
                 if (settings is null)
                 {
-                    // Reached when the file holds the JSON literal null. Unlike the other
-                    // fallbacks, this one leaves the save folder empty.
-                    return new AppSettings();
+                    // Reached when the file holds the JSON literal null. The blank save folder is
+                    // filled below, as in the other fallbacks.
+                    settings = new AppSettings();
                 }
 
                 if (string.IsNullOrWhiteSpace(settings.OutputDirectory))
