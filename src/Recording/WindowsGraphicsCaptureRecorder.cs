@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Windows;
+using sixScreenRec.App.Core;
 
 namespace sixScreenRec.App.Recording;
 
@@ -39,8 +40,8 @@ public sealed class WindowsGraphicsCaptureRecorder : FfmpegRecorder
 
     protected override string BuildInputArguments(Rect region, int fps)
     {
-        var centre = new System.Drawing.Point((int)(region.X + region.Width / 2), (int)(region.Y + region.Height / 2));
-        var hmonitor = MonitorFromPoint(centre, MONITOR_DEFAULTTONEAREST);
+        var centre = region.Center();
+        var hmonitor = MonitorFromPoint(new System.Drawing.Point((int)centre.X, (int)centre.Y), MONITOR_DEFAULTTONEAREST);
         var info = new MonitorInfo { Size = Marshal.SizeOf<MonitorInfo>() };
         GetMonitorInfo(hmonitor, ref info);
         _monitor = new Rect(info.Left, info.Top, info.Right - info.Left, info.Bottom - info.Top);
