@@ -1,8 +1,6 @@
 /*
  * Identifies which capture backend is preferred or active in status reporting.
  */
-using System.Windows;
-
 namespace sixScreenRec.App.Models;
 
 public enum CaptureBackendKind

@@ -4,12 +4,7 @@
  * Also declares the capture-exclusion call and the low-level mouse hook calls, so all P/Invoke
  * stays here.
  */
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using System.Windows;
-using System.Windows.Interop;
-using System.Windows.Threading;
-using sixScreenRec.App.Models;
 
 namespace sixScreenRec.App.Overlay;
 

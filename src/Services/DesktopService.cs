@@ -2,8 +2,6 @@
  * Reads the virtual desktop bounds and the cursor position through Windows Forms. It copies the
  * raw pixel values into WPF Rect and Point types without rescaling them.
  */
-using System.Drawing;
-using System.Windows;
 using System.Windows.Forms;
 
 namespace sixScreenRec.App.Services
